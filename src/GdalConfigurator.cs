@@ -78,9 +78,10 @@ namespace GDAL_Driver_Configuration_Utility
                     string versionString = null;
                     foreach (string subkeyName in subkeys)
                     {
-                        // Ordinal-insensitive prefix test: only keys whose names start with
-                        // "Desktop10." are considered, so other major versions are never found.
-                        if (subkeyName.IndexOf(DesktopKeyPrefix) == 0)
+                        // Case-insensitive ordinal prefix test, as registry key names ignore case: only
+                        // keys whose names start with "Desktop10." are considered, so other major
+                        // versions are never found.
+                        if (subkeyName.IndexOf(DesktopKeyPrefix, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             RegistryKey subkey = key.OpenSubKey(subkeyName);
                             versionString = subkey.GetValue(VersionValue) as string;
@@ -121,7 +122,7 @@ namespace GDAL_Driver_Configuration_Utility
                     string installDir = null;
                     foreach (string subkeyName in subkeys)
                     {
-                        if (subkeyName.IndexOf(DesktopKeyPrefix) == 0)
+                        if (subkeyName.IndexOf(DesktopKeyPrefix, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             RegistryKey subkey = key.OpenSubKey(subkeyName);
                             installDir = subkey.GetValue(InstallDirValue) as string;
