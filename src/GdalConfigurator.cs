@@ -71,7 +71,9 @@ namespace GDAL_Driver_Configuration_Utility
             RegistryKey key = Registry.LocalMachine.OpenSubKey(SoftwareKey);
             if (key != null)
             {
+                RegistryKey softwareKey = key;
                 key = key.OpenSubKey(EsriKey);
+                softwareKey.Close();
                 if (key != null)
                 {
                     string[] subkeys = key.GetSubKeyNames();
@@ -89,12 +91,14 @@ namespace GDAL_Driver_Configuration_Utility
                             {
                                 versionString = subkey.GetValue(RealVersionValue) as string;
                             }
+                            subkey.Close();
                             if (!string.IsNullOrEmpty(versionString))
                             {
                                 break;
                             }
                         }
                     }
+                    key.Close();
                     if (!string.IsNullOrEmpty(versionString))
                     {
                         version = new Version(versionString);
@@ -115,7 +119,9 @@ namespace GDAL_Driver_Configuration_Utility
             RegistryKey key = Registry.LocalMachine.OpenSubKey(SoftwareKey);
             if (key != null)
             {
+                RegistryKey softwareKey = key;
                 key = key.OpenSubKey(EsriKey);
+                softwareKey.Close();
                 if (key != null)
                 {
                     string[] subkeys = key.GetSubKeyNames();
@@ -126,12 +132,14 @@ namespace GDAL_Driver_Configuration_Utility
                         {
                             RegistryKey subkey = key.OpenSubKey(subkeyName);
                             installDir = subkey.GetValue(InstallDirValue) as string;
+                            subkey.Close();
                             if (!string.IsNullOrEmpty(installDir))
                             {
                                 break;
                             }
                         }
                     }
+                    key.Close();
                     if (!string.IsNullOrEmpty(installDir))
                     {
                         string candidateDir = Path.Combine(installDir, BinFolderName);
