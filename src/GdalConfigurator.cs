@@ -167,8 +167,7 @@ namespace GDAL_Driver_Configuration_Utility
                 return false;
             }
 
-            string executablePath = Application.ExecutablePath;
-            string selfPath = Path.GetDirectoryName(executablePath);
+            string selfPath = Path.GetDirectoryName(Application.ExecutablePath);
             string driverFileName;
             if(arcMapVersion.Minor == 0) {
                 driverFileName = string.Format("{0}.dll", Gdal16DriverNamePrefix);
@@ -221,19 +220,15 @@ namespace GDAL_Driver_Configuration_Utility
                     String currentLine;
                     while ((currentLine = rasterFormatsReader.ReadLine()) != null)
                     {
-                        int index;
-                        index = currentLine.IndexOf("ex=\"*.pmi\"", StringComparison.OrdinalIgnoreCase);
-                        if (index >= 0)
+                        if (currentLine.IndexOf("ex=\"*.pmi\"", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             pmi = true;
                         }
-                        index = currentLine.IndexOf("ex=\"*.psi\"", StringComparison.OrdinalIgnoreCase);
-                        if (index >= 0)
+                        if (currentLine.IndexOf("ex=\"*.psi\"", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             psi = true;
                         }
-                        index = currentLine.IndexOf("ex=\"*.pxi\"", StringComparison.OrdinalIgnoreCase);
-                        if (index >= 0)
+                        if (currentLine.IndexOf("ex=\"*.pxi\"", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             pxi = true;
                         }

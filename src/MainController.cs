@@ -16,8 +16,7 @@ namespace GDAL_Driver_Configuration_Utility
 
         private bool ConfigureGdal()
         {
-            bool ok = RunElevated(Application.ExecutablePath);
-            return ok;
+            return RunElevated(Application.ExecutablePath);
         }
 
         /// <summary>
